@@ -1,0 +1,10 @@
+/// <summary>
+/// The start: builds each component's rig, runs its short scripted use and prints what happens.
+/// </summary>
+public static class Program
+{
+    public static void Main()
+    {
+        RecoilRig.Run();
+    }
+}
