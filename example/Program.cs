@@ -6,5 +6,6 @@ public static class Program
     public static void Main()
     {
         RecoilRig.Run();
+        OpenBoltRig.Run();
     }
 }
