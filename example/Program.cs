@@ -7,5 +7,6 @@ public static class Program
     {
         RecoilRig.Run();
         OpenBoltRig.Run();
+        PistolRig.Run();
     }
 }
