@@ -8,5 +8,6 @@ public static class Program
         RecoilRig.Run();
         OpenBoltRig.Run();
         PistolRig.Run();
+        MauserRig.Run();
     }
 }

@@ -99,7 +99,7 @@ public class AdvanceOpenBoltSafetyTests : RigTest
     public void WithoutSafetyLockPointItLogsDisablesItselfAndLeavesTheGunAlone()
     {
         OpenBoltRig rig = OpenBoltRig.Build(false);
-        Assert.Equal(1, Said("Error: [AdvanceOpenBoltSafety] Mandatory Point_Bolt_SafetyLock"));
+        Assert.Equal(1, Said("Point_Bolt_SafetyLock Transform reference is missing on OpenBoltGun"));
         Assert.False(rig.Safety.enabled);
 
         rig.Receiver.FireSelectorModeIndex = 0;

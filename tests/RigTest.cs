@@ -21,11 +21,11 @@ public abstract class RigTest : IDisposable
     }
 
     /// <summary>
-    /// How many printed lines since the last Forget hold the fragment.
+    /// How many printed lines since the last Forget end with the given text.
     /// </summary>
-    protected int Said(string fragment)
+    protected int Said(string ending)
     {
-        return m_out.ToString().Split('\n').Count(line => line.Contains(fragment));
+        return m_out.ToString().Split('\n').Count(line => line.TrimEnd().EndsWith(ending));
     }
 
     protected void Forget()
