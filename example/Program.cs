@@ -9,5 +9,6 @@ public static class Program
         OpenBoltRig.Run();
         PistolRig.Run();
         MauserRig.Run();
+        GM6Rig.Run();
     }
 }
