@@ -10,5 +10,6 @@ public static class Program
         PistolRig.Run();
         MauserRig.Run();
         GM6Rig.Run();
+        MagRig.Run();
     }
 }
