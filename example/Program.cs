@@ -11,5 +11,6 @@ public static class Program
         MauserRig.Run();
         GM6Rig.Run();
         MagRig.Run();
+        RevolverRig.Run();
     }
 }
