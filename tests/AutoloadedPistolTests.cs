@@ -76,6 +76,8 @@ public class AutoloadedPistolTests : RigTest
         rig.Hand.Input.TriggerFloat = 1f;
         Host.Step(1);
         rig.Gun.SetFireSelectorByIndex(PistolRig.Single);
+        Host.Step(1);
+        rig.Gun.SetFireSelectorByIndex(PistolRig.Burst);
         Host.Step(3);
         Assert.Equal(1, Said("Pistol fires"));
     }
