@@ -20,6 +20,8 @@ public class MauserRig
     public FVRViveHand LeftHand;
     public FVRViveHand RightHand;
 
+    private float m_handZ;
+
     private static readonly Vector3 s_handleStart = new Vector3(0.02f, 0.01f, 0f);
 
     public static MauserRig Build(int rounds)
@@ -85,8 +87,6 @@ public class MauserRig
         }
         while (m_handZ != z);
     }
-
-    private float m_handZ;
 
     public void Grab()
     {

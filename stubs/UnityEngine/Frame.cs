@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         private static readonly List<KeyValuePair<MonoBehaviour, IEnumerator>> s_coroutines = new List<KeyValuePair<MonoBehaviour, IEnumerator>>();
-        private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>
         /// One frame: pending Starts, then FixedUpdate, Update, coroutines and LateUpdate over the
@@ -91,7 +91,7 @@ namespace UnityEngine
         internal static object Send(Component c, string message, params object[] args)
         {
             Type type = c.GetType();
-            string key = type.FullName + "." + message + "/" + args.Length;
+            (Type, string, int) key = (type, message, args.Length);
             MethodInfo method;
             if (!s_methods.TryGetValue(key, out method))
             {
