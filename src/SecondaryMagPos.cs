@@ -148,7 +148,8 @@ public class SecondaryMagPos : MonoBehaviour
     /// </summary>
     private void OnTriggerEnter(Collider other)
     {
-        // Only moves the mount transforms; it sets no state flag and leaves MagazineType alone.
+        // Only moves the mount transforms and leaves MagazineType alone. It marks them as a
+        // pre-swap, so they are restored if no magazine is loaded.
         if (!m_initialized || FireArm == null || FireArm.Magazine != null)
         {
             return;
@@ -163,6 +164,7 @@ public class SecondaryMagPos : MonoBehaviour
         if (trig != null && trig.Magazine != null && trig.Magazine.MagazineType == m_acceptedType)
         {
             // Set our mount transforms right away
+            m_preSwapActive = true;
             ApplyMountTransformOverride();
             if (EnableDebugLogging)
             {

@@ -79,6 +79,8 @@ public class SecondaryMagPosTests : RigTest
         rig.Gun.gameObject.SendMessage("OnTriggerEnter", rig.DrumTrigger);
         Assert.Equal(rig.Secondary.MountPos.position, rig.Gun.MagazineMountPos.position);
         Assert.Equal(FireArmMagazineType.TypeA, rig.Gun.MagazineType);
+        Host.Step(1);
+        AssertDefaults(rig);
     }
 
     [Fact]
