@@ -175,9 +175,11 @@ public class TopBreakRevolverHelper : MonoBehaviour
         else
         {
             // With no grip, FixedUpdate's torque moves the arm through the revolver's own motion,
-            // so the angle is read back from the transform. At 1° or less the hinge locks.
+            // so the angle is read back from the transform. The hinge locks when the arm falls back
+            // to 1° or less from above it; just after unlocking it reads 0 and stays unlocked.
+            float lastAngle = m_currentAngle;
             ReadNativeAngle();
-            if (m_currentAngle <= 1.0f)
+            if (m_currentAngle <= 1.0f && lastAngle > 1.0f)
             {
                 LockHinge();
                 return;

@@ -15,6 +15,11 @@ public class TopBreakRevolverHelperTests : RigTest
         Assert.False(rig.Gun.isCylinderArmLocked);
         Assert.Equal(1, Said("Revolver plays LatchOpen at volume 0.8"));
         Assert.Equal(1, Said("RightHand buzzes"));
+
+        rig.RightHand.Input.TouchpadPressed = false;
+        Host.Step(2);
+        Assert.False(rig.Gun.isCylinderArmLocked);
+        Assert.Equal(0, Said("plays Lockup at volume 1"));
     }
 
     [Fact]
