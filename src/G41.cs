@@ -352,6 +352,8 @@ public class G41MauserHandle : FVRInteractiveObject
         // When released, spring-loaded return logic:
         if (Mathf.Abs(m_currentZ - zForward) < 0.005f && m_rotAngle < 25f)
         {
+            // HandleDown already played if the handle was in battery before the snap.
+            bool wasInBattery = m_handleRotState == 0;
             // Snap the partly rotated handle back down into battery
             m_rotAngle = MinRot;
             BoltActionHandle.localEulerAngles = new Vector3(0f, 0f, m_rotAngle);
@@ -371,7 +373,10 @@ public class G41MauserHandle : FVRInteractiveObject
                 Bolt.m_isBoltLocked = false;
             }
 
-            Weapon.PlayAudioEvent(FirearmAudioEventType.HandleDown, 1f);
+            if (!wasInBattery)
+            {
+                Weapon.PlayAudioEvent(FirearmAudioEventType.HandleDown, 1f);
+            }
         }
     }
 
