@@ -5,7 +5,6 @@ using FistVR;
 using UnityEngine;
 
 /// <summary>
-/// AutoloadedPistol v1.1
 /// Automatically cleans up, auto-chambers, forces safe-on-spawn, supports press-once latching burst fire,
 /// and supports timed self-destruction when all rounds are exhausted.
 /// </summary>
@@ -180,7 +179,7 @@ public class AutoloadedPistol : MonoBehaviour
             return;
         }
 
-        // 1. Handle Timed Auto-Deletion when Empty
+        // Handle Timed Auto-Deletion when Empty
         if (ProcessAutoDelete())
         {
             return; // Object has been destroyed
@@ -191,7 +190,7 @@ public class AutoloadedPistol : MonoBehaviour
             return;
         }
 
-        // 2. Check State & Interaction Logic
+        // Check State & Interaction Logic
         if (Handgun.m_hand == null)
         {
             // Not held: completely reset trigger reset token and cancel burst
@@ -234,12 +233,12 @@ public class AutoloadedPistol : MonoBehaviour
             return;
         }
 
-        // 3. Trigger Interception - Start latched burst when simulated trigger is pressed once
+        // Trigger Interception - Start latched burst when simulated trigger is pressed once
         if (Handgun.m_hasTriggeredUpSinceBegin && triggerFloat >= m_origTriggerBreakThreshold)
         {
             if (currentMode.ModeType == Handgun.FireSelectorModeType.Burst)
             {
-                // 4. Burst Start - Initiate natural mechanical cycle
+                // Burst Start - Initiate natural mechanical cycle
                 if (m_hasTriggerReset && m_burstShotsRemaining <= 0)
                 {
                     if (CanDropHammer())
@@ -254,7 +253,7 @@ public class AutoloadedPistol : MonoBehaviour
             }
             else if (currentMode.ModeType == Handgun.FireSelectorModeType.Single)
             {
-                // 5. Semi-Auto Single Shot
+                // Semi-Auto Single Shot
                 if (m_hasTriggerReset)
                 {
                     if (CanDropHammer())
@@ -267,7 +266,7 @@ public class AutoloadedPistol : MonoBehaviour
             }
             else if (currentMode.ModeType == Handgun.FireSelectorModeType.FullAuto)
             {
-                // 6. Full Auto Latch (press & hold fires continuous cycles)
+                // Full Auto Latch (press & hold fires continuous cycles)
                 if (CanDropHammer())
                 {
                     m_hasTriggerReset = false;
@@ -277,7 +276,7 @@ public class AutoloadedPistol : MonoBehaviour
             }
         }
 
-        // 7. Inter-Burst Latch - Fires subsequent shots automatically once the slide returns to battery
+        // Inter-Burst Latch - Fires subsequent shots automatically once the slide returns to battery
         if (m_burstShotsRemaining > 0)
         {
             // Changing the selector off Burst, or the slide locking back, drops the rest of the
