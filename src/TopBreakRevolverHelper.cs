@@ -298,14 +298,14 @@ public class TopBreakRevolverHelper : MonoBehaviour
         if (m_revolver.Chambers == null) return;
 
         // A dot above 0.25 means the muzzle is raised about 14.5° or more above horizontal.
-        bool isStarPointingUp = Vector3.Dot(m_revolver.transform.forward, Vector3.up) > 0.25f;
+        bool isTiltedUp = Vector3.Dot(m_revolver.transform.forward, Vector3.up) > 0.25f;
 
         for (int i = 0; i < m_revolver.Chambers.Length; i++)
         {
             FVRFireArmChamber chamber = m_revolver.Chambers[i];
             if (chamber != null && chamber.IsFull)
             {
-                if (chamber.IsSpent || (EjectUnfiredWhenTiltedUp && isStarPointingUp))
+                if (chamber.IsSpent || (EjectUnfiredWhenTiltedUp && isTiltedUp))
                 {
                     // Rounds appear 3 cm behind the chamber and are thrown backward along
                     // -forward. A 0.2 m/s random scatter and random spin keep them from stacking.
