@@ -197,15 +197,15 @@ public class G41MauserHandle : FVRInteractiveObject
         // State transition logic
         if (Mathf.Abs(m_currentZ - zForward) < 0.005f)
         {
-            // Rotate axis computation
-            Vector3 axis = hand.Input.Pos - BoltActionHandle.position;
+            // Direction from the handle to the hand
+            Vector3 dirToHand = hand.Input.Pos - BoltActionHandle.position;
             // Projecting onto the plane normal to the bolt axis leaves only twist about that axis.
             // Atan2 gives the signed angle from root.right, so a hand along root.right reads 0°
             // and along root.up reads 90°, which is clamped to MaxRot (70).
-            axis = Vector3.ProjectOnPlane(axis, BoltActionHandleRoot.forward).normalized;
+            dirToHand = Vector3.ProjectOnPlane(dirToHand, BoltActionHandleRoot.forward).normalized;
 
             Vector3 right = BoltActionHandleRoot.right;
-            float raw_rotZ = Mathf.Atan2(Vector3.Dot(BoltActionHandleRoot.forward, Vector3.Cross(right, axis)), Vector3.Dot(right, axis)) * Mathf.Rad2Deg;
+            float raw_rotZ = Mathf.Atan2(Vector3.Dot(BoltActionHandleRoot.forward, Vector3.Cross(right, dirToHand)), Vector3.Dot(right, dirToHand)) * Mathf.Rad2Deg;
             raw_rotZ += BaseRotOffset;
 
             m_rotAngle = Mathf.Clamp(raw_rotZ, MinRot, MaxRot);
