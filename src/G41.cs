@@ -353,7 +353,7 @@ public class G41MauserHandle : FVRInteractiveObject
         if (Mathf.Abs(m_currentZ - zForward) < 0.005f && m_rotAngle < 25f)
         {
             // HandleDown already played if the handle was in battery before the snap.
-            bool wasInBattery = m_handleRotState == 0;
+            bool wasInBattery = IsHandleInBattery();
             // Snap the partly rotated handle back down into battery
             m_rotAngle = MinRot;
             BoltActionHandle.localEulerAngles = new Vector3(0f, 0f, m_rotAngle);
